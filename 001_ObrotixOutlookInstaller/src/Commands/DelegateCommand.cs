@@ -1,0 +1,34 @@
+/*
+ * Wraps an async delegate as a WPF ICommand that can always execute; Execute starts the task and
+ * returns at once without awaiting it.
+ */
+namespace Obrotix.OutlookInstaller.Commands
+{
+  using System;
+  using System.Threading.Tasks;
+  using System.Windows.Input;
+
+  public class DelegateCommand : ICommand
+  {
+    private readonly Func<object, Task> _executeAsyncFunc;
+
+    public DelegateCommand(Func<object, Task> executeAsyncFunc)
+    {
+      this._executeAsyncFunc = executeAsyncFunc;
+    }
+
+    public bool CanExecute(object parameter)
+    {
+      return true;
+    }
+
+    public void Execute(object parameter)
+    {
+      // With a null delegate, Execute does nothing.
+      var t = this._executeAsyncFunc?.Invoke(parameter);
+      t?.ConfigureAwait(true);
+    }
+
+    public event EventHandler? CanExecuteChanged;
+  }
+}

@@ -1,0 +1,9 @@
+namespace Obrotix.CloudInstaller.Components
+{
+    public interface IRebootHandler
+    {
+        void RequestAndExecuteReboot();
+
+        void ExecuteReboot();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Obrotix.CloudInstaller.Components
+{
+    public interface ISilentInstaller
+    {
+        void Run();
+    }
+}
