@@ -43,6 +43,7 @@ namespace Obrotix.InstallerCore.Utils
         {
             var processInfo = new ProcessStartInfo(fileName)
             {
+                Arguments = args,
                 UseShellExecute = true,
                 Verb = "runas",
                 WorkingDirectory = Path.GetDirectoryName(fileName),

@@ -2,7 +2,7 @@
  * Wraps an async delegate as a WPF ICommand that can always execute; Execute starts the task and
  * returns at once without awaiting it.
  */
-namespace Obrotix.OutlookInstaller.Commands
+namespace Obrotix.InstallerCore.Ui
 {
   using System;
   using System.Threading.Tasks;

@@ -1,0 +1,57 @@
+using System;
+using System.Net;
+using System.Threading.Tasks;
+using Obrotix.InstallerCore.Ui;
+using Obrotix.InstallerCore.Utils;
+
+namespace Obrotix.InstallerCore.Components
+{
+    public class Downloader : IDownloader
+    {
+        private static readonly log4net.ILog Log = LogProvider.GetLog(typeof(Downloader));
+        private const string SignatureSubjectName = "Obrotix AG";
+
+        private IFileSystemHelper FileSystemHelper { get; }
+
+        public Downloader(IFileSystemHelper fileSystemHelper)
+        {
+            FileSystemHelper = fileSystemHelper;
+        }
+
+        /// <summary>
+        /// Downloads the file into the target's folder, which is created when missing; throws on any failure.
+        /// </summary>
+        public async Task DownloadAsync(string url, string targetPath)
+        {
+            Log.Info($"Downloading '{url}' -> '{targetPath}'");
+            FileSystemHelper.CreateDirectoryForFile(targetPath);
+            using var client = new WebClient();
+            await client.DownloadFileTaskAsync(new Uri(url), targetPath);
+        }
+
+        /// <summary>
+        /// Downloads the file and requires it to be signed by Obrotix; an unsigned file is deleted.
+        /// </summary>
+        public async Task DownloadCheckSignatureAsync(string url, string targetPath)
+        {
+            await DownloadAsync(url, targetPath);
+            if (X509CertificateSignature.IsAssemblySignedBy(targetPath, SignatureSubjectName))
+                return;
+
+            FileSystemHelper.TryDeleteFile(targetPath);
+            throw new Exception($"{InstallerTexts.FileSignatureError} '{targetPath}'");
+        }
+
+        public async Task DownloadIgnoreErrorsAsync(string url, string targetPath)
+        {
+            try
+            {
+                await DownloadAsync(url, targetPath);
+            }
+            catch (Exception e)
+            {
+                Log.Warn($"Could not download '{url}', going on without it.", e);
+            }
+        }
+    }
+}

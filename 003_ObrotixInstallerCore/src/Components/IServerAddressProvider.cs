@@ -1,0 +1,7 @@
+namespace Obrotix.InstallerCore.Components
+{
+    public interface IServerAddressProvider
+    {
+        string GetObrotixServerAddress();
+    }
+}
