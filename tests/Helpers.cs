@@ -3,10 +3,21 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Microsoft.Win32;
 using Obrotix.InstallerCore.Components;
 
 namespace Obrotix.Installers.Tests
 {
+    public static class WindowsRegistry
+    {
+        public const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
+
+        /// <summary>
+        /// Windows always has the uninstall key that UninstallRegistryHelper writes beneath; Mono's registry starts empty.
+        /// </summary>
+        public static void EnsureUninstallKey() => Registry.CurrentUser.CreateSubKey(UninstallKey).Dispose();
+    }
+
     /// <summary>
     /// A temporary folder, deleted on dispose.
     /// </summary>

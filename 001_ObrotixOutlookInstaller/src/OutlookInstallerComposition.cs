@@ -19,7 +19,7 @@ namespace Obrotix.OutlookInstaller
         {
             ParameterProvider = cliParameterProvider;
             FileSystemHelper = new FileSystemHelper();
-            LanguageProvider = new WindowsDisplayLanguageProvider(true);
+            LanguageProvider = new WindowsDisplayLanguageProvider(true) { ChosenLanguage = ParameterProvider.CurrentLanguage };
             Translator = new Translator(LanguageProvider,
                 new ITranslationsProvider[]
                 {

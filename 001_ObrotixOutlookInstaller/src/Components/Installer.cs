@@ -88,7 +88,8 @@ namespace Obrotix.OutlookInstaller.Components
                 WindowsAdminHelper.RestartAsAdministrator(null);
             }
             else if (InstallerState == InstallerState.InstallPleaseCloseOutlook
-                     || InstallerState == InstallerState.UpdateAvailable)
+                     || InstallerState == InstallerState.UpdateAvailable
+                     || InstallerState == InstallerState.ErrorRetryInstall)
             {
                 await ConductInstall();
             }
