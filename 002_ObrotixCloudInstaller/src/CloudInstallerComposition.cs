@@ -37,7 +37,7 @@ namespace Obrotix.CloudInstaller
 
             CliParameterProvider = cliParameterProvider;
             IniFileHelper = new IniFileHelper();
-            LanguageProvider = new CommonUtils.Components.Languages.WindowsDisplayLanguageProvider(true);
+            LanguageProvider = new CommonUtils.Components.Languages.WindowsDisplayLanguageProvider(true) { ChosenLanguage = CliParameterProvider.CurrentLanguage };
             Translator = new CommonUtils.Components.Languages.Translators.Translator(
                 LanguageProvider,
                 new CommonUtils.Components.Languages.Translators.ITranslationsProvider[]

@@ -30,7 +30,8 @@ namespace Obrotix.InstallerCore.Model
 
         public void Purge()
         {
-            File.Delete(_backupPath);
+            if (File.Exists(_backupPath))
+                File.Delete(_backupPath);
         }
     }
 }
