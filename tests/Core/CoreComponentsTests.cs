@@ -36,7 +36,7 @@ namespace Obrotix.Installers.Tests.Core
         }
 
         [Fact]
-        public async Task DownloaderCreatesFolderAndFailsOnMissingFile()
+        public async Task DownloaderCreatesFolderAndKeepsTargetOnFailedDownload()
         {
             using var server = new TestServer();
             using var target = new TempFolder();
@@ -47,8 +47,12 @@ namespace Obrotix.Installers.Tests.Core
             await downloader.DownloadAsync(server.Url + "Addins/a.dll", targetPath);
             Assert.Equal("content", File.ReadAllText(targetPath));
 
-            await Assert.ThrowsAnyAsync<Exception>(() => downloader.DownloadAsync(server.Url + "missing.dll", Path.Combine(target.Path, "b.dll")));
-            await downloader.DownloadIgnoreErrorsAsync(server.Url + "missing.dll", Path.Combine(target.Path, "c.dll"));
+            var newPath = Path.Combine(target.Path, "b.dll");
+            await Assert.ThrowsAnyAsync<Exception>(() => downloader.DownloadAsync(server.Url + "missing.dll", newPath));
+            Assert.False(File.Exists(newPath));
+            await downloader.DownloadIgnoreErrorsAsync(server.Url + "missing.dll", targetPath);
+            Assert.Equal("content", File.ReadAllText(targetPath));
+            Assert.Single(Directory.GetFiles(Path.GetDirectoryName(targetPath)));
         }
 
         [Fact]

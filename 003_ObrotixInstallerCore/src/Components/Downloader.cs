@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using Obrotix.InstallerCore.Ui;
@@ -20,13 +21,27 @@ namespace Obrotix.InstallerCore.Components
 
         /// <summary>
         /// Downloads the file into the target's folder, which is created when missing; throws on any failure.
+        /// The download goes into a file beside the target, which replaces the target only once it is complete.
         /// </summary>
         public async Task DownloadAsync(string url, string targetPath)
         {
             Log.Info($"Downloading '{url}' -> '{targetPath}'");
             FileSystemHelper.CreateDirectoryForFile(targetPath);
-            using var client = new WebClient();
-            await client.DownloadFileTaskAsync(new Uri(url), targetPath);
+            var partialPath = targetPath + ".download";
+            try
+            {
+                using var client = new WebClient();
+                await client.DownloadFileTaskAsync(new Uri(url), partialPath);
+            }
+            catch
+            {
+                FileSystemHelper.TryDeleteFile(partialPath);
+                throw;
+            }
+
+            if (FileSystemHelper.FileExists(targetPath))
+                File.Delete(targetPath);
+            File.Move(partialPath, targetPath);
         }
 
         /// <summary>
