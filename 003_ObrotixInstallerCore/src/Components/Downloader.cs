@@ -39,8 +39,7 @@ namespace Obrotix.InstallerCore.Components
                 throw;
             }
 
-            if (FileSystemHelper.FileExists(targetPath))
-                File.Delete(targetPath);
+            File.Delete(targetPath);
             File.Move(partialPath, targetPath);
         }
 
