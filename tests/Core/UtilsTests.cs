@@ -1,3 +1,4 @@
+using System.IO;
 using Obrotix.CommonUtils.Utils;
 using Obrotix.InstallerCore.Utils;
 using Xunit;
@@ -28,6 +29,17 @@ namespace Obrotix.Installers.Tests.Core
             Assert.Equal("https://obrotix.example.com:443/",
                 FileNameServerUrlEncoder.Decode("Obrotix.CloudInstaller_https_obrotix.example.com_443 (2).exe"));
             Assert.Equal(string.Empty, FileNameServerUrlEncoder.Decode("Obrotix.CloudInstaller_https_obrotix.example.com.exe"));
+        }
+
+        [Fact]
+        public void DirectoryIsEmptyCountsSubfolders()
+        {
+            using var folder = new TempFolder();
+            var fileSystemHelper = new FileSystemHelper();
+            Assert.True(fileSystemHelper.DirectoryIsEmpty(folder.Path));
+
+            Directory.CreateDirectory(Path.Combine(folder.Path, "CefSharp"));
+            Assert.False(fileSystemHelper.DirectoryIsEmpty(folder.Path));
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Obrotix.Installers.Tests.Outlook
                     Path.Combine(installFolder.Path, "Obrotix.Outlookx64", "Obrotix.Outlookx64.dll")
                 }, fake.RegisteredDlls);
                 using var uninstallKey = Registry.CurrentUser.OpenSubKey(UninstallKey);
-                Assert.Equal(Path.Combine(installFolder.Path, Definitions.InstallerFileName) + " /uninstall",
+                Assert.Equal("\"" + Path.Combine(installFolder.Path, Definitions.InstallerFileName) + "\" /uninstall",
                     uninstallKey.GetValue("UninstallString"));
             }
             finally

@@ -161,7 +161,7 @@ namespace Obrotix.InstallerCore.Utils
         {
             try
             {
-                return Directory.GetFiles(path).Length == 0;
+                return Directory.GetFileSystemEntries(path).Length == 0;
             }
             catch
             {

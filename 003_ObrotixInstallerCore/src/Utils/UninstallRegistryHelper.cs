@@ -59,7 +59,7 @@ namespace Obrotix.InstallerCore.Utils
                     myUninstallKey.SetValue("URLInfoAbout", "https://www.vendor.example/", RegistryValueKind.String);
                     myUninstallKey.SetValue("HelpLink", "https://www.vendor.example/support", RegistryValueKind.String);
                     myUninstallKey.SetValue("Contact", "+41 00 000 00 00", RegistryValueKind.String);
-                    myUninstallKey.SetValue("UninstallString", uninstallerFilePath + " " + uninstallerParameter, RegistryValueKind.ExpandString);
+                    myUninstallKey.SetValue("UninstallString", "\"" + uninstallerFilePath + "\" " + uninstallerParameter, RegistryValueKind.ExpandString);
                 }
             }
         }

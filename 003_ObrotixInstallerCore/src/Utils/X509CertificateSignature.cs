@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -14,7 +15,7 @@ namespace Obrotix.InstallerCore.Utils
         /// <returns>True if the given subject name matches the current assembly's subject name,
         /// otherwise <see cref="false"/> is returned, where the misssing valid authenticode signature.</returns>
         public static bool IsAssemblySignedBy(string companySubjectName)
-            => IsAssemblySignedBy(Assembly.GetExecutingAssembly().CodeBase, companySubjectName);
+            => IsAssemblySignedBy(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath, companySubjectName);
 
         /// <summary>
         /// Checks if current assembly is signed by the given company subject name
@@ -30,10 +31,10 @@ namespace Obrotix.InstallerCore.Utils
             try
             {
                 var certificate = new X509Certificate2(X509Certificate.CreateFromSignedFile(assemblyPath));
-                if (!certificate.Verify())
+                if (!certificate.Verify() || !IsFileSignatureValid(assemblyPath))
                     return false;
 
-                subjectName = certificate.Subject;
+                subjectName = certificate.GetNameInfo(X509NameType.SimpleName, false);
             }
             catch (CryptographicException)
             {
@@ -46,7 +47,63 @@ namespace Obrotix.InstallerCore.Utils
                 return false;
             }
 
-            return subjectName.Contains(companySubjectName);
+            return string.Equals(subjectName, companySubjectName, StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Checks the file's Authenticode signature itself: the file must be unchanged since signing.
+        /// </summary>
+        private static bool IsFileSignatureValid(string filePath)
+        {
+            var fileInfo = new WinTrustFileInfo { StructSize = Marshal.SizeOf(typeof(WinTrustFileInfo)), FilePath = filePath };
+            var fileInfoPointer = Marshal.AllocHGlobal(fileInfo.StructSize);
+            Marshal.StructureToPtr(fileInfo, fileInfoPointer, false);
+            try
+            {
+                var trustData = new WinTrustData
+                {
+                    StructSize = Marshal.SizeOf(typeof(WinTrustData)),
+                    UiChoice = 2, // WTD_UI_NONE
+                    UnionChoice = 1, // WTD_CHOICE_FILE
+                    FileInfo = fileInfoPointer
+                };
+                var actionId = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"); // WINTRUST_ACTION_GENERIC_VERIFY_V2
+                return WinVerifyTrust(IntPtr.Zero, ref actionId, ref trustData) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfoPointer, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(fileInfoPointer);
+            }
+        }
+
+        [DllImport("wintrust.dll")]
+        private static extern int WinVerifyTrust(IntPtr windowHandle, ref Guid actionId, ref WinTrustData trustData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int StructSize;
+            public string FilePath;
+            public IntPtr FileHandle;
+            public IntPtr KnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int StructSize;
+            public IntPtr PolicyCallbackData;
+            public IntPtr SipClientData;
+            public int UiChoice;
+            public int RevocationChecks;
+            public int UnionChoice;
+            public IntPtr FileInfo;
+            public int StateAction;
+            public IntPtr StateData;
+            public IntPtr UrlReference;
+            public int ProvFlags;
+            public int UiContext;
         }
     }
 }
