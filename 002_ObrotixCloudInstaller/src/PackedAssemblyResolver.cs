@@ -84,6 +84,7 @@ namespace Obrotix.CloudInstaller
             catch (Exception ex)
             {
                 Trace.WriteLine("*** Failed to load Assembly " + resourceName + ": " + ex.Message + "\n" + ex.StackTrace);
+                resourceStream.Dispose();
                 throw;
             }
             resourceStream.Dispose();

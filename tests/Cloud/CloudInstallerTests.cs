@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Win32;
 using Obrotix.CloudInstaller.Components;
 using Obrotix.CommonUtils.Components.Languages.Translators;
 using Obrotix.InstallerCore.Components;
+using Obrotix.InstallerCore.Exceptions;
+using Obrotix.InstallerCore.Ui;
 using Obrotix.InstallerCore.Utils;
 using Xunit;
 
@@ -40,11 +43,29 @@ namespace Obrotix.Installers.Tests.Cloud
             foreach (var file in files)
                 folder.Write(Path.Combine("App", file), "old " + file);
             var fake = new Fake { InstallMode = InstallMode.Update, InstallDirPath = Path.Combine(folder.Path, "App"), ObrotixServerUrl = server.Url };
+            var versionPath = server.Write("api/version/" + Assembly.GetEntryAssembly().GetName().Name, "99.0.0.0");
 
+            await Assert.ThrowsAsync<ObrotixInstallerOutOfDateException>(() => Create(fake).procedures.Update());
+            File.Delete(versionPath);
             await Assert.ThrowsAnyAsync<Exception>(() => Create(fake).procedures.Update());
 
             Assert.All(files, file => Assert.Equal("old " + file, File.ReadAllText(Path.Combine(fake.InstallDirPath, file))));
             Assert.Empty(Directory.GetFiles(folder.Path, "*.bak", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public async Task VsCppInstallerRefusesUnsignedRuntimeSetup()
+        {
+            using var server = new TestServer();
+            using var folder = new TempFolder();
+            server.Write("Redist/vc_redist.x64.exe", "not signed");
+            var fake = new Fake { InstallMode = InstallMode.Install, InstallDirPath = folder.Path, ObrotixServerUrl = server.Url };
+            var vsCppInstaller = new VsCppInstaller(fake, Create(fake).helper, new Downloader(new FileSystemHelper()));
+
+            var exception = await Assert.ThrowsAnyAsync<Exception>(() => vsCppInstaller.EnsureInstalled());
+
+            Assert.Contains(InstallerTexts.FileSignatureError, exception.Message);
+            Assert.Empty(Directory.GetFiles(folder.Path));
         }
 
         [Fact]

@@ -53,7 +53,7 @@ namespace Obrotix.CloudInstaller.Components
 
         public async Task<bool> Install(bool isInstallOptionalFeatures)
         {
-            Log.Info($"Starting Installation (InstallOptionalFeatures={IsInstallOptionalFeatures})...");
+            Log.Info($"Starting Installation (InstallOptionalFeatures={isInstallOptionalFeatures})...");
             Log.Info("Destination: " + CloudAppInstanceHelper.CloudAppDirPath + ", Installer: " + CloudAppInstanceHelper.CurrentInstallerFilePath);
 
             IsInstallOptionalFeatures = isInstallOptionalFeatures;
@@ -399,7 +399,9 @@ namespace Obrotix.CloudInstaller.Components
                 try
                 {
                     await Downloader.DownloadAsync(addin.GetFileUrl32Bit(addinUrl), addinPath32Bit);
-                    await Downloader.DownloadAsync(addin.GetFileUrl64Bit(addinUrl), addinPath64Bit);
+                    // ProCall has no x64 binary, as in InstallOptionalFeatures
+                    if (!string.Equals(addin.Name, AddinHelper.ProCallAddinName))
+                        await Downloader.DownloadAsync(addin.GetFileUrl64Bit(addinUrl), addinPath64Bit);
 
                     addinBackup.ForEach(backup => backup.Purge());
                 }
@@ -526,7 +528,7 @@ namespace Obrotix.CloudInstaller.Components
                 Log.Warn("The Installer is not up-to-date. There is a newer version available on the server '" + CliParameterProvider.ObrotixServerUrl + "'.");
                 throw new ObrotixInstallerOutOfDateException();
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is ObrotixInstallerOutOfDateException))
             {
                 Log.Error("Error getting the Installer Version", e);
             }

@@ -140,6 +140,10 @@ namespace Obrotix.CloudInstaller.Components
                     {
                         RequestReboot();
                     }
+                    else
+                    {
+                        InstallationProcedures.StartCloudApp();
+                    }
 
                     Application.Current.Shutdown(0);
                 }

@@ -9,6 +9,7 @@ using log4net;
 using Microsoft.Win32;
 using Obrotix.CommonUtils.Utils;
 using Obrotix.InstallerCore.Components;
+using Obrotix.InstallerCore.Ui;
 using Obrotix.InstallerCore.Utils;
 
 namespace Obrotix.CloudInstaller.Components
@@ -17,6 +18,7 @@ namespace Obrotix.CloudInstaller.Components
     {
         private static readonly ILog Log = LogProvider.GetLog(typeof(VsCppInstaller));
         private static readonly ISet<int> RebootRequiredExitCodes = new HashSet<int> {1641, 3010};
+        private const string SignatureSubjectName = "Microsoft Corporation";
 
         public VsCppInstaller(ICliParameterProvider cliParameterProvider, ICloudAppInstanceHelper cloudAppInstanceHelper, IDownloader downloader)
         {
@@ -66,6 +68,8 @@ namespace Obrotix.CloudInstaller.Components
             try
             {
                 await Downloader.DownloadAsync(uri, path);
+                if (!X509CertificateSignature.IsAssemblySignedBy(path, SignatureSubjectName))
+                    throw new Exception($"{InstallerTexts.FileSignatureError} '{path}'");
 
                 Log.InfoFormat(@"Downloaded Microsoft Visual C++ Runtime setup file 'vc_redist.x64.exe'");
 

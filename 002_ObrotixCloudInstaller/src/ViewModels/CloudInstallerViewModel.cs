@@ -338,7 +338,7 @@ namespace Obrotix.CloudInstaller.ViewModels
                     // Example: a ModuleSet of "ServicesCrm, Purchases" splits into "ServicesCrm"
                     // and " Purchases", trims to "Purchases", and sets only the CRM and purchases
                     // flags; matching is exact and case-sensitive, and unknown names are ignored.
-                    string[] modules = info.ModuleSet.Split(',').Select(s => s.Trim()).ToArray();
+                    string[] modules = (info.ModuleSet ?? "").Split(',').Select(s => s.Trim()).ToArray();
                     HasModuleServicesCrm = modules.Contains("ServicesCrm");
                     HasModuleBudgetPhases = modules.Contains("BudgetPhases");
                     HasModuleBusinessIntelligence = modules.Contains("BusinessIntelligence");
@@ -556,6 +556,7 @@ namespace Obrotix.CloudInstaller.ViewModels
 			NotifyPropertyChanged(nameof(InfoText));
 			NotifyPropertyChanged(nameof(InstallButtonText));
 			NotifyPropertyChanged(nameof(InstallButtonVisibility));
+			NotifyPropertyChanged(nameof(InstallObrotixAddinsText));
 			NotifyPropertyChanged(nameof(IsCancelEnabled));
 			NotifyPropertyChanged(nameof(IsInstallEnabled));
 			NotifyPropertyChanged(nameof(OptionalFeaturesVisibility));
