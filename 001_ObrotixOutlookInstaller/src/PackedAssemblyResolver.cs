@@ -73,7 +73,8 @@ namespace Obrotix.OutlookInstaller
                 {
                     System.Diagnostics.Trace.WriteLine($"*** Failed to load Assembly {resourceName}: {ex.Message}\n{ex.StackTrace}");
                     // Rethrown so the failure shows up at the load site rather than as a later
-                    // missing type. The stream is not disposed on this path.
+                    // missing type. The stream is disposed first.
+                    stream.Dispose();
                     throw;
                 }
 

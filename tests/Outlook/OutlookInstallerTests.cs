@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -98,6 +99,14 @@ namespace Obrotix.Installers.Tests.Outlook
             Assert.Equal(InstallerState.UpdateAvailable, await StateAfterInitAndStart(new Fake { IsUpdate = true, IsOutlookRunning = true }));
             Assert.Equal(InstallerState.UninstallPleaseCloseOutlook, await StateAfterInitAndStart(new Fake { IsUninstall = true, IsOutlookRunning = true }));
             Assert.Equal(InstallerState.InstallPleaseCloseOutlook, await StateAfterInitAndStart(new Fake { IsOutlookRunning = true }));
+        }
+
+        [Fact]
+        public void ParameterProviderKeepsDefaultFolderWithoutDir()
+        {
+            // The test host's own command line has no /dir= and starts with "--port", an argument without a slash.
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obrotix Outlook App"),
+                new ParameterProvider().OutlookAppDirPath);
         }
 
         [Fact]

@@ -3,8 +3,8 @@
  * only when a registry check finds no installed version. Detection reads the "pv" value under the
  * runtime's update client key: with administrator rights only the machine-wide keys count,
  * otherwise a per-user or a machine-wide install is enough. After the bootstrapper exits, the code
- * polls the same detection until it succeeds, then waits ten more seconds. Failures are logged and
- * rethrown to the caller.
+ * polls the same detection until it succeeds, then waits ten more seconds; a runtime still not
+ * found after a minute counts as a failed install. Failures are logged and rethrown to the caller.
  */
 namespace Obrotix.OutlookInstaller.Components.InstallationHelpers
 {
@@ -96,9 +96,15 @@ namespace Obrotix.OutlookInstaller.Components.InstallationHelpers
     private async Task WaitForWebView2Installer()
     {
       var b = this.IsWebView2Installed();
-      // Polls every 333 ms with no time limit, so the task completes only once detection succeeds.
+      var attempts = 0;
+      // Polls every 333 ms for up to a minute; a runtime not detected by then was not installed.
       while (!b)
       {
+        if (++attempts > 180)
+        {
+          throw new System.InvalidOperationException("WebView2 runtime not found after running its bootstrapper");
+        }
+
         Log.Info("waiting for webview2 registry key...");
         await Task.Delay(333);
         b = this.IsWebView2Installed();

@@ -30,13 +30,14 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
                 "Wow6432Node\\Microsoft\\Office\\Outlook\\Addins\\Obrotix.Outlook.Addin"
             };
 
-            var softwareKey = RegisterOnLocalMachine
+            using var softwareKey = RegisterOnLocalMachine
                 ? Registry.LocalMachine.OpenSubKey("SOFTWARE", true)
                 : Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
 
             foreach (var registryPath in registryPaths)
             {
-                if (softwareKey?.OpenSubKey(registryPath) != null)
+                using var subKey = softwareKey?.OpenSubKey(registryPath);
+                if (subKey != null)
                 {
                     softwareKey.DeleteSubKeyTree(registryPath);
                 }
@@ -64,8 +65,9 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
                 resourceCurrentUser = "Obrotix.OutlookInstaller.EmbeddedResources.OutlookAddinLocalMachine.reg";
             }
 
-            return new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceCurrentUser) ??
-                                    Stream.Null).ReadToEnd();
+            using var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceCurrentUser) ??
+                                                Stream.Null);
+            return reader.ReadToEnd();
         }
 
 
@@ -75,8 +77,9 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
                 ? "Obrotix.OutlookInstaller.EmbeddedResources.ClassesX64.reg"
                 : "Obrotix.OutlookInstaller.EmbeddedResources.ClassesX86.reg";
 
-            var content = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resource) ??
-                                           Stream.Null).ReadToEnd();
+            using var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resource) ??
+                                                Stream.Null);
+            var content = reader.ReadToEnd();
 
             var localOrUserizedContent = RegisterOnLocalMachine ? content : RedirectLocalMachineToCurrentUser(content);
             localOrUserizedContent = ReplaceCodeBaseValues(localOrUserizedContent, codeBaseDir);
@@ -116,7 +119,7 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
                         break;
                 }
 
-                var proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                using var proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                 {
                     FileName = "reg.exe",
                     Arguments = $"import \"{tempFile}\" {switchArgument}",

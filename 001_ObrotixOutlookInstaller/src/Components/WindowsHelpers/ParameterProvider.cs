@@ -156,7 +156,7 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
                   // Example: "/dir=C:\My" at index 0 and "Apps" at index 1 give "C:\My Apps" and
                   // move installDirPos to 1, so a further piece at index 2 would be appended as
                   // well.
-                  if (!param.x.StartsWith("/") && param.i == installDirPos + 1)
+                  if (installDirPos >= 0 && !param.x.StartsWith("/") && param.i == installDirPos + 1)
                   {
                     installDirPos = param.i;
                     installDir += " " + param.x;
