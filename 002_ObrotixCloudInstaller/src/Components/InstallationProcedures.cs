@@ -401,7 +401,9 @@ namespace Obrotix.CloudInstaller.Components
                     await Downloader.DownloadAsync(addin.GetFileUrl32Bit(addinUrl), addinPath32Bit);
                     // ProCall has no x64 binary, as in InstallOptionalFeatures
                     if (!string.Equals(addin.Name, AddinHelper.ProCallAddinName))
+                    {
                         await Downloader.DownloadAsync(addin.GetFileUrl64Bit(addinUrl), addinPath64Bit);
+                    }
 
                     addinBackup.ForEach(backup => backup.Purge());
                 }
