@@ -9,7 +9,6 @@ using log4net;
 using Microsoft.Win32;
 using Obrotix.CommonUtils.Utils;
 using Obrotix.InstallerCore.Components;
-using Obrotix.InstallerCore.Ui;
 using Obrotix.InstallerCore.Utils;
 
 namespace Obrotix.CloudInstaller.Components
@@ -67,9 +66,7 @@ namespace Obrotix.CloudInstaller.Components
             var path = Path.Combine(CloudAppInstanceHelper.CloudAppDirPath, "vc_redist.x64.exe");
             try
             {
-                await Downloader.DownloadAsync(uri, path);
-                if (!X509CertificateSignature.IsAssemblySignedBy(path, SignatureSubjectName))
-                    throw new Exception($"{InstallerTexts.FileSignatureError} '{path}'");
+                await Downloader.DownloadCheckSignatureAsync(uri, path, SignatureSubjectName);
 
                 Log.InfoFormat(@"Downloaded Microsoft Visual C++ Runtime setup file 'vc_redist.x64.exe'");
 

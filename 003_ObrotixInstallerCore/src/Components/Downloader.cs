@@ -10,7 +10,7 @@ namespace Obrotix.InstallerCore.Components
     public class Downloader : IDownloader
     {
         private static readonly log4net.ILog Log = LogProvider.GetLog(typeof(Downloader));
-        private const string SignatureSubjectName = "Obrotix AG";
+        public const string SignatureSubjectName = "Obrotix AG";
 
         private IFileSystemHelper FileSystemHelper { get; }
 
@@ -44,12 +44,13 @@ namespace Obrotix.InstallerCore.Components
         }
 
         /// <summary>
-        /// Downloads the file and requires it to be signed by Obrotix; an unsigned file is deleted.
+        /// Downloads the file and requires it to be signed by the given signer, Obrotix unless another is named;
+        /// an unsigned file is deleted.
         /// </summary>
-        public async Task DownloadCheckSignatureAsync(string url, string targetPath)
+        public async Task DownloadCheckSignatureAsync(string url, string targetPath, string signatureSubjectName = SignatureSubjectName)
         {
             await DownloadAsync(url, targetPath);
-            if (X509CertificateSignature.IsAssemblySignedBy(targetPath, SignatureSubjectName))
+            if (X509CertificateSignature.IsAssemblySignedBy(targetPath, signatureSubjectName))
                 return;
 
             FileSystemHelper.TryDeleteFile(targetPath);

@@ -6,7 +6,7 @@ namespace Obrotix.InstallerCore.Components
     {
         Task DownloadAsync(string url, string targetPath);
 
-        Task DownloadCheckSignatureAsync(string url, string targetPath);
+        Task DownloadCheckSignatureAsync(string url, string targetPath, string signatureSubjectName = Downloader.SignatureSubjectName);
 
         Task DownloadIgnoreErrorsAsync(string url, string targetPath);
     }
