@@ -25,8 +25,7 @@ namespace Obrotix.InstallerCore.Ui
     public void Execute(object parameter)
     {
       // With a null delegate, Execute does nothing.
-      var t = this._executeAsyncFunc?.Invoke(parameter);
-      t?.ConfigureAwait(true);
+      this._executeAsyncFunc?.Invoke(parameter);
     }
 
     public event EventHandler? CanExecuteChanged;

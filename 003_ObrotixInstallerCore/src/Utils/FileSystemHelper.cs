@@ -99,7 +99,7 @@ namespace Obrotix.InstallerCore.Utils
         {
             // check whether an element is to be excluded from deletion
             bool IsExcluded(string name)
-                => topLevelExclusions.Any(bf => string.Compare(bf, name, StringComparison.OrdinalIgnoreCase) == 0);
+                => topLevelExclusions.Any(exclusion => string.Compare(exclusion, name, StringComparison.OrdinalIgnoreCase) == 0);
 
             var directory = new DirectoryInfo(directoryPath);
 
@@ -200,8 +200,7 @@ namespace Obrotix.InstallerCore.Utils
         public string GetCurrentExecutablePath()
         {
             var location = System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "";
-            var executablePath = Path.GetFullPath(location);
-            return executablePath;
+            return Path.GetFullPath(location);
         }
     }
 }

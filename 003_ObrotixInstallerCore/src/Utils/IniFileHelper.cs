@@ -22,8 +22,8 @@ namespace Obrotix.InstallerCore.Utils
         public string ReadValue(string filePath, string sectionName, string key)
         {
             var sb = new StringBuilder(255);
-            var hr = GetPrivateProfileString(sectionName, key, null, sb, 255, filePath);
-            return hr > 0 ? sb.ToString() : string.Empty;
+            var length = GetPrivateProfileString(sectionName, key, null, sb, 255, filePath);
+            return length > 0 ? sb.ToString() : string.Empty;
         }
     }
 }

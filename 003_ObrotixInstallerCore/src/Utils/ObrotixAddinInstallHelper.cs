@@ -17,7 +17,7 @@ namespace Obrotix.InstallerCore.Utils
 
         public static void InstallAddin(string addinFilePath, string addin64BitFilePath, bool uninstall = false)
         {
-            if (string.IsNullOrWhiteSpace(addin64BitFilePath) || string.IsNullOrWhiteSpace(addin64BitFilePath))
+            if (string.IsNullOrWhiteSpace(addinFilePath) || string.IsNullOrWhiteSpace(addin64BitFilePath))
                 return;
 
             if (!File.Exists(addinFilePath) || !File.Exists(addin64BitFilePath))

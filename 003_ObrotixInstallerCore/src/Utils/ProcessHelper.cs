@@ -17,7 +17,7 @@ namespace Obrotix.InstallerCore.Utils
         /// <returns>Exit Code of the process</returns>
         public static int CreateProcess(string fileName, string arguments, bool waitForExit = false)
         {
-            using var regsvrProcess = new Process
+            using var process = new Process
             {
                 StartInfo =
                 {
@@ -27,14 +27,14 @@ namespace Obrotix.InstallerCore.Utils
                 }
             };
 
-            regsvrProcess.Start();
+            process.Start();
 
             if (!waitForExit)
                 return -1;
 
-            regsvrProcess.WaitForExit(WaitingTimeMilliseconds);
-            if (regsvrProcess.HasExited)
-                return regsvrProcess.ExitCode;
+            process.WaitForExit(WaitingTimeMilliseconds);
+            if (process.HasExited)
+                return process.ExitCode;
 
             return -1;
         }
