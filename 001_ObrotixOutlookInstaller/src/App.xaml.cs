@@ -105,7 +105,7 @@ namespace Obrotix.OutlookInstaller
             }
 
             // Runs after parameter checks, so invalid arguments are reported even while another
-            // instance is running. The meaning of 3500 depends on CheckInstanceRunning.
+            // instance is running. Waits up to 3500 ms for another instance to end.
             if (ApplicationUtils.CheckInstanceRunning("Obrotix.OutlookInstaller", 3500))
             {
                 const string errorMsg = "The Obrotix Outlook App Installer must not be started more than once";

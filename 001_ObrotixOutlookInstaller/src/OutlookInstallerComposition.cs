@@ -39,8 +39,7 @@ namespace Obrotix.OutlookInstaller
             AddinRegistrar = new AddinRegistrar(ParameterProvider.IsLocalMachine);
             // The settings file is written inside the add-in directory given on the command line,
             // as ObrotixOutlookApp.ini.
-            var iniFileName = System.IO.Path.Combine(ParameterProvider.OutlookAppDirPath, Definitions.IniFileName);
-            IniFileWriter = new IniFileWriter(iniFileName);
+            IniFileWriter = new IniFileWriter(System.IO.Path.Combine(ParameterProvider.OutlookAppDirPath, Definitions.IniFileName));
             WebView2Installer =
                 new WebView2Installer(Downloader, WindowsAdminHelper);
 

@@ -63,11 +63,11 @@ namespace Obrotix.OutlookInstaller
                 // Reads the whole resource in one call and depends on the stream returning every
                 // byte at once.
                 stream.Read(data, 0, data.Length);
-                Assembly loadedAssemblies;
+                Assembly loadedAssembly;
                 try
                 {
-                    loadedAssemblies = Assembly.Load(data);
-                    LoadedAssemblies.Add(assemblyName, loadedAssemblies);
+                    loadedAssembly = Assembly.Load(data);
+                    LoadedAssemblies.Add(assemblyName, loadedAssembly);
                 }
                 catch (Exception ex)
                 {
@@ -79,7 +79,7 @@ namespace Obrotix.OutlookInstaller
                 }
 
                 stream.Dispose();
-                return loadedAssemblies;
+                return loadedAssembly;
             }
 
             // Returning null lets the runtime report its normal load failure for names that are

@@ -79,7 +79,7 @@ namespace Obrotix.OutlookInstaller.Components
             FileSystemHelper.TryDeleteDirectoryContent(InstallDirectory, Definitions.DoNotDeleteFiles);
 
 
-            var localInstallerPath = Path.Combine(InstallDirectory, "Obrotix.OutlookInstaller.exe");
+            var localInstallerPath = Path.Combine(InstallDirectory, Definitions.InstallerFileName);
             if (!string.Equals(executingAssemblyAbsolutePath, localInstallerPath,
                     StringComparison.OrdinalIgnoreCase))
             {
@@ -144,7 +144,7 @@ namespace Obrotix.OutlookInstaller.Components
             Log.Info("Removing WebView data");
             try
             {
-                var webViewDataDir = Path.Combine(InstallDirectory, "EBWebView");
+                var webViewDataDir = Path.Combine(InstallDirectory, Definitions.WebViewEnvDirName);
                 if (Directory.Exists(webViewDataDir))
                 {
                     Directory.Delete(webViewDataDir, true);

@@ -9,7 +9,7 @@ namespace Obrotix.OutlookInstaller.Components
 {
     public class SilentInstaller : ISilentInstaller
     {
-        private static readonly log4net.ILog Log = LogProvider.GetLog(typeof(Installer));
+        private static readonly log4net.ILog Log = LogProvider.GetLog(typeof(SilentInstaller));
 
         public IParameterProvider ParameterProvider { get; }
         public IInstallationProcedures InstallationProcedures { get; }

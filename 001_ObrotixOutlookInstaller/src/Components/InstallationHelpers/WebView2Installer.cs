@@ -45,11 +45,11 @@ namespace Obrotix.OutlookInstaller.Components.InstallationHelpers
         Log.Info("webView2 not installed, downloading bootstrapper");
         // The bootstrapper is written into installDirectory, so that folder must already exist and
         // be writable.
-        var tempPath = Path.Combine(installDirectory, "webView2Installer.exe");
-        await this.Downloader.DownloadAsync(WebView2BootstrapperLink, tempPath);
+        var bootstrapperPath = Path.Combine(installDirectory, "webView2Installer.exe");
+        await this.Downloader.DownloadAsync(WebView2BootstrapperLink, bootstrapperPath);
 
         Log.Info("installing webview2");
-        await ProcessHelper.CreateAndWaitForProcessAsync(tempPath, "/silent /install");
+        await ProcessHelper.CreateAndWaitForProcessAsync(bootstrapperPath, "/silent /install");
 
         Log.Info("webview2 install successful");
         await this.WaitForWebView2Installer();
@@ -95,10 +95,10 @@ namespace Obrotix.OutlookInstaller.Components.InstallationHelpers
 
     private async Task WaitForWebView2Installer()
     {
-      var b = this.IsWebView2Installed();
+      var isInstalled = this.IsWebView2Installed();
       var attempts = 0;
       // Polls every 333 ms for up to a minute; a runtime not detected by then was not installed.
-      while (!b)
+      while (!isInstalled)
       {
         if (++attempts > 180)
         {
@@ -107,7 +107,7 @@ namespace Obrotix.OutlookInstaller.Components.InstallationHelpers
 
         Log.Info("waiting for webview2 registry key...");
         await Task.Delay(333);
-        b = this.IsWebView2Installed();
+        isInstalled = this.IsWebView2Installed();
       }
 
       await Task.Delay(10000);

@@ -59,13 +59,13 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
 
         private string GetOutlookAddinRegFileAsString()
         {
-            var resourceCurrentUser = "Obrotix.OutlookInstaller.EmbeddedResources.OutlookAddin.reg";
+            var resource = "Obrotix.OutlookInstaller.EmbeddedResources.OutlookAddin.reg";
             if (RegisterOnLocalMachine)
             {
-                resourceCurrentUser = "Obrotix.OutlookInstaller.EmbeddedResources.OutlookAddinLocalMachine.reg";
+                resource = "Obrotix.OutlookInstaller.EmbeddedResources.OutlookAddinLocalMachine.reg";
             }
 
-            using var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceCurrentUser) ??
+            using var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resource) ??
                                                 Stream.Null);
             return reader.ReadToEnd();
         }

@@ -22,7 +22,7 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
 
         private void WriteServerAddress(string value)
         {
-            WritePrivateProfileString("ObrotixOutlookApp", "Server Address", value,
+            WritePrivateProfileString(Definitions.IniSettingsSection, Definitions.ServerAddressIniKey, value,
                 OutlookAppIniPath);
         }
     }

@@ -62,7 +62,7 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
       if (string.IsNullOrWhiteSpace(this.OutlookAppDirPath))
       {
         this.OutlookAppDirPath = Environment.GetFolderPath(this.IsLocalMachine ? Environment.SpecialFolder.ProgramFiles : Environment.SpecialFolder.LocalApplicationData);
-        this.OutlookAppDirPath = Path.Combine(this.OutlookAppDirPath, "Obrotix Outlook App");
+        this.OutlookAppDirPath = Path.Combine(this.OutlookAppDirPath, Definitions.OutlookAppDirName);
       }
     }
 
@@ -84,28 +84,28 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
         var installDirPos = -1;
         // Skip(1) drops the program path, and each remaining argument is paired with its
         // zero-based index so that folder pieces following /dir can be recognized by position.
-        var cliParams = Environment.GetCommandLineArgs().Skip(1).Select((x, i) => (x, i));
+        var cliParams = Environment.GetCommandLineArgs().Skip(1).Select((argument, index) => (argument, index));
         foreach (var param in cliParams)
         {
           // Switches match case-insensitively, arguments matching no pattern are ignored, and
           // repeating a switch just sets the same flag again.
-          if (string.Equals(param.x, "/install", StringComparison.InvariantCultureIgnoreCase))
+          if (string.Equals(param.argument, "/install", StringComparison.InvariantCultureIgnoreCase))
           {
             install = true;
           }
-          else if (string.Equals(param.x, "/update", StringComparison.InvariantCultureIgnoreCase))
+          else if (string.Equals(param.argument, "/update", StringComparison.InvariantCultureIgnoreCase))
           {
             this.IsUpdate = true;
           }
-          else if (string.Equals(param.x, "/uninstall", StringComparison.InvariantCultureIgnoreCase))
+          else if (string.Equals(param.argument, "/uninstall", StringComparison.InvariantCultureIgnoreCase))
           {
             this.IsUninstall = true;
           }
-          else if (string.Equals(param.x, "/silent", StringComparison.InvariantCultureIgnoreCase))
+          else if (string.Equals(param.argument, "/silent", StringComparison.InvariantCultureIgnoreCase))
           {
             this.IsSilent = true;
           }
-          else if (string.Equals(param.x, "/localmachine", StringComparison.OrdinalIgnoreCase))
+          else if (string.Equals(param.argument, "/localmachine", StringComparison.OrdinalIgnoreCase))
           {
             this.IsLocalMachine = true;
           }
@@ -113,8 +113,8 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
           {
             // Everything after the equals sign is the code, and only en, de, fr and it set
             // CurrentLanguage; any other code is left for the check after the loop.
-            var langMatch = Regex.Match(param.x, "^/lang=(.*)$", RegexOptions.IgnoreCase);
-            if (langMatch?.Success == true)
+            var langMatch = Regex.Match(param.argument, "^/lang=(.*)$", RegexOptions.IgnoreCase);
+            if (langMatch.Success)
             {
               lang = langMatch.Groups[1].Value;
               if (string.Equals(lang, "en", StringComparison.InvariantCultureIgnoreCase))
@@ -136,30 +136,30 @@ namespace Obrotix.OutlookInstaller.Components.WindowsHelpers
             }
             else
             {
-              var serverMatch = Regex.Match(param.x, "^/server=(.*)$", RegexOptions.IgnoreCase);
-              if (serverMatch?.Success == true)
+              var serverMatch = Regex.Match(param.argument, "^/server=(.*)$", RegexOptions.IgnoreCase);
+              if (serverMatch.Success)
               {
                 this.ObrotixServerUrl = serverMatch.Groups[1].Value;
               }
               else
               {
-                var installDirMatch = Regex.Match(param.x, "^/dir=(.*)$", RegexOptions.IgnoreCase);
-                if (installDirMatch?.Success == true)
+                var installDirMatch = Regex.Match(param.argument, "^/dir=(.*)$", RegexOptions.IgnoreCase);
+                if (installDirMatch.Success)
                 {
                   // The index is recorded so that unquoted pieces directly after this argument can
                   // be joined onto the path.
                   installDir = installDirMatch.Groups[1].Value;
-                  installDirPos = param.i;
+                  installDirPos = param.index;
                 }
                 else
                 {
                   // Example: "/dir=C:\My" at index 0 and "Apps" at index 1 give "C:\My Apps" and
                   // move installDirPos to 1, so a further piece at index 2 would be appended as
                   // well.
-                  if (installDirPos >= 0 && !param.x.StartsWith("/") && param.i == installDirPos + 1)
+                  if (installDirPos >= 0 && !param.argument.StartsWith("/") && param.index == installDirPos + 1)
                   {
-                    installDirPos = param.i;
-                    installDir += " " + param.x;
+                    installDirPos = param.index;
+                    installDir += " " + param.argument;
                   }
                 }
               }
