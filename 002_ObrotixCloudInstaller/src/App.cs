@@ -77,9 +77,7 @@ namespace Obrotix.CloudInstaller
                 AppDomain.CurrentDomain.UnhandledException += OnUnhandledExceptionForSilentMode;
             }
 
-            var installerAlreadyRunning = ApplicationUtils.CheckInstanceRunning(Definitions.InstallerName, 3500);
-
-            if (installerAlreadyRunning)
+            if (ApplicationUtils.CheckInstanceRunning(Definitions.InstallerName, 3500))
             {
                 var message = "The Obrotix Cloud App Installer must not be run twice";
                 

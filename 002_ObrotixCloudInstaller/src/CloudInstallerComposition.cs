@@ -1,4 +1,6 @@
 using Obrotix.CloudInstaller.Components;
+using Obrotix.CommonUtils.Components.Languages;
+using Obrotix.CommonUtils.Components.Languages.Translators;
 using Obrotix.InstallerCore.Components;
 using Obrotix.InstallerCore.Utils;
 
@@ -12,8 +14,8 @@ namespace Obrotix.CloudInstaller
         public ICliParameterProvider CliParameterProvider { get; }
         public IFileSystemHelper FileSystemHelper { get; }
         public IIniFileHelper IniFileHelper { get; }
-        public Obrotix.CommonUtils.Components.Languages.Translators.ILanguageProvider LanguageProvider { get; }
-        public Obrotix.CommonUtils.Components.Languages.Translators.ITranslator Translator { get; }
+        public ILanguageProvider LanguageProvider { get; }
+        public ITranslator Translator { get; }
        
         public IRebootHandler RebootHandler { get; }
         public IWindowsAdminHelper WindowsAdminHelper { get; }
@@ -37,10 +39,10 @@ namespace Obrotix.CloudInstaller
 
             CliParameterProvider = cliParameterProvider;
             IniFileHelper = new IniFileHelper();
-            LanguageProvider = new CommonUtils.Components.Languages.WindowsDisplayLanguageProvider(true) { ChosenLanguage = CliParameterProvider.CurrentLanguage };
-            Translator = new CommonUtils.Components.Languages.Translators.Translator(
+            LanguageProvider = new WindowsDisplayLanguageProvider(true) { ChosenLanguage = CliParameterProvider.CurrentLanguage };
+            Translator = new Translator(
                 LanguageProvider,
-                new CommonUtils.Components.Languages.Translators.ITranslationsProvider[]
+                new ITranslationsProvider[]
                 {
                     new InstallerCoreTranslations(),
                     new CloudInstallerTranslations(),

@@ -48,22 +48,22 @@ namespace Obrotix.CloudInstaller
         {
             var hostAssembly = Assembly.GetEntryAssembly();
 
-            var assmName = args.Name.Contains(',') 
+            var assemblyName = args.Name.Contains(',') 
                 ? args.Name.Substring(0, args.Name.IndexOf(',')) + ".dll" 
                 : args.Name + ".dll";
 
             // Filter all satellite assemblies
-            if (assmName.EndsWith("resources.dll"))
+            if (assemblyName.EndsWith("resources.dll"))
             {
                 return null;
             }
 
-            if (LoadedAssemblies.Keys.Contains(assmName))
+            if (LoadedAssemblies.Keys.Contains(assemblyName))
             {
-                return LoadedAssemblies[assmName];
+                return LoadedAssemblies[assemblyName];
             }
 
-            var resourceName = $"{hostAssembly?.GetName().Name}.{assmName}";
+            var resourceName = $"{hostAssembly?.GetName().Name}.{assemblyName}";
             var resourceStream = GetResourceStream(hostAssembly, resourceName);
 
             if (resourceStream == null)
@@ -75,11 +75,11 @@ namespace Obrotix.CloudInstaller
             if (resourceStream == null) return null;
             var assemblyData = new byte[resourceStream.Length];
             resourceStream.Read(assemblyData, 0, assemblyData.Length);
-            Assembly assm;
+            Assembly loadedAssembly;
             try
             {
-                assm = Assembly.Load(assemblyData);
-                LoadedAssemblies.Add(assmName, assm);
+                loadedAssembly = Assembly.Load(assemblyData);
+                LoadedAssemblies.Add(assemblyName, loadedAssembly);
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace Obrotix.CloudInstaller
             }
             resourceStream.Dispose();
 
-            return assm;
+            return loadedAssembly;
         }
     }
 }

@@ -156,7 +156,7 @@ namespace Obrotix.CloudInstaller.Components
 
       // server parameter
       var serverParameterMatch = Regex.Match(arg, @"^/server=(.*)$", RegexOptions.IgnoreCase);
-      if (serverParameterMatch != null && serverParameterMatch.Success)
+      if (serverParameterMatch.Success)
       {
         if (obrotixServerUrl != null)
         {
@@ -170,7 +170,7 @@ namespace Obrotix.CloudInstaller.Components
 
       // server parameter (encoded version)
       var encodedServerParameterMatch = Regex.Match(arg, @"^/encodedserver=(.*)$", RegexOptions.IgnoreCase);
-      if (encodedServerParameterMatch != null && encodedServerParameterMatch.Success)
+      if (encodedServerParameterMatch.Success)
       {
         if (obrotixServerUrl != null)
         {
@@ -184,7 +184,7 @@ namespace Obrotix.CloudInstaller.Components
 
       // lang parameter
       var langParameterMatch = Regex.Match(arg, @"^/lang=(.*)$", RegexOptions.IgnoreCase);
-      if (langParameterMatch != null && langParameterMatch.Success)
+      if (langParameterMatch.Success)
       {
         if (language != null)
         {
@@ -217,7 +217,7 @@ namespace Obrotix.CloudInstaller.Components
       }
 
       var dirParameterMatch = Regex.Match(arg, @"^/dir=(.*)", RegexOptions.IgnoreCase);
-      if (dirParameterMatch is { Success: true })
+      if (dirParameterMatch.Success)
       {
         if (installDirPath != null)
         {

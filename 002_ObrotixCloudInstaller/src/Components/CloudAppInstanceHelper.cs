@@ -23,20 +23,19 @@ namespace Obrotix.CloudInstaller.Components
 
       (CloudAppInstanceName, CloudAppDirPath) = DetectNameAndPath();
 
-      CloudAppFilePath = Path.Combine(CloudAppDirPath, "Obrotix.Cloud.exe");
-      IniFilePath = Path.Combine(CloudAppDirPath, "Obrotix.ini");
+      CloudAppFilePath = Path.Combine(CloudAppDirPath, Definitions.CloudAppFileName);
+      IniFilePath = Path.Combine(CloudAppDirPath, Definitions.IniFileName);
       ReportMacroFilePath = Path.Combine(CloudAppDirPath, "ObrotixReport.dotm");
       CefSharpDirectoryPath = Path.Combine(CloudAppDirPath, "CefSharp");
       CefSharpLocalesPath = Path.Combine(CloudAppDirPath, "CefSharp", "locales");
       ProtocolHandlerFilePath = Path.Combine(CloudAppDirPath, ObrotixSpec.ProtocolHandler.FileName);
-      DelphiAddinsDirPath = Path.Combine(CloudAppDirPath, "Addins");
+      DelphiAddinsDirPath = Path.Combine(CloudAppDirPath, Definitions.DelphiAddinsDirName);
       TargetInstallerFilePath = Path.Combine(CloudAppDirPath, Definitions.InstallerFileName);
       MsalRuntimeDirectoryPath = Path.Combine(CloudAppDirPath, "runtimes", "win-x64", "native");
 
-      string currentInstallerFilePath = fileSystemHelper.GetCurrentExecutablePath();
-      CurrentInstallerFilePath = currentInstallerFilePath;
+      CurrentInstallerFilePath = fileSystemHelper.GetCurrentExecutablePath();
       CurrentInstallerFilePathPattern = Path.Combine(
-        Path.GetDirectoryName(currentInstallerFilePath) ?? "",
+        Path.GetDirectoryName(CurrentInstallerFilePath) ?? "",
         Definitions.InstallerFileNamePattern);
     }
 
@@ -107,8 +106,8 @@ namespace Obrotix.CloudInstaller.Components
 
     private (string installInstanceName, string installDirPath) DetectNameAndPath()
     {
-      var defaultDirPath = Path.Combine(FileSystemHelper.GetLocalAppDataPath(), "Obrotix Cloud App");
-      var defaultIniFilePath = Path.Combine(defaultDirPath, "Obrotix.ini");
+      var defaultDirPath = Path.Combine(FileSystemHelper.GetLocalAppDataPath(), Definitions.CloudAppDirName);
+      var defaultIniFilePath = Path.Combine(defaultDirPath, Definitions.IniFileName);
 
       string installInstanceName;
       string installDirPath;
@@ -118,22 +117,22 @@ namespace Obrotix.CloudInstaller.Components
                                     && FileSystemHelper.FileExists(defaultIniFilePath);
         if (defaultInstanceExists)
         {
-          var defaultInstanceServerUrl = IniFileHelper.ReadValue(defaultIniFilePath, "CloudApp", "Server");
+          var defaultInstanceServerUrl = IniFileHelper.ReadValue(defaultIniFilePath, Definitions.CloudAppSectionName, "Server");
           if (ObrotixServerUrlEquals(CliParameterProvider.ObrotixServerUrl, defaultInstanceServerUrl))
           {
-            installInstanceName = "Obrotix Cloud App";
+            installInstanceName = Definitions.CloudAppName;
             installDirPath = defaultDirPath;
           }
           else
           {
             string serverName = GetFriendlyServerNameFromUrl(CliParameterProvider.ObrotixServerUrl);
-            installInstanceName = "Obrotix Cloud App (" + serverName + ")";
+            installInstanceName = Definitions.CloudAppName + " (" + serverName + ")";
             installDirPath = Path.Combine(FileSystemHelper.GetLocalAppDataPath(), installInstanceName);
           }
         }
         else
         {
-          installInstanceName = "Obrotix Cloud App";
+          installInstanceName = Definitions.CloudAppName;
           installDirPath = defaultDirPath;
         }
       }

@@ -79,7 +79,7 @@ namespace Obrotix.CloudInstaller.Components
 
 
             Log.Info("Downloading cloud app...");
-            var cloudAppUrl = UrlHelper.Combine(CliParameterProvider.ObrotixServerUrl, "Obrotix.Cloud.exe");
+            var cloudAppUrl = UrlHelper.Combine(CliParameterProvider.ObrotixServerUrl, Definitions.CloudAppFileName);
             try
             {
                 await Downloader.DownloadCheckSignatureAsync(cloudAppUrl, CloudAppInstanceHelper.CloudAppFilePath);
@@ -159,8 +159,8 @@ namespace Obrotix.CloudInstaller.Components
         private void WriteIniFile()
         {
             Log.Info("Writing ini file...");
-            IniFileHelper.WriteValue(CloudAppInstanceHelper.IniFilePath, "CloudApp", "Server", UrlHelper.Normalize(CliParameterProvider.ObrotixServerUrl));
-            IniFileHelper.WriteValue(CloudAppInstanceHelper.IniFilePath, "CloudApp", "Auto Update", "True");
+            IniFileHelper.WriteValue(CloudAppInstanceHelper.IniFilePath, Definitions.CloudAppSectionName, "Server", UrlHelper.Normalize(CliParameterProvider.ObrotixServerUrl));
+            IniFileHelper.WriteValue(CloudAppInstanceHelper.IniFilePath, Definitions.CloudAppSectionName, "Auto Update", "True");
         }
 
         /// <summary>
@@ -265,11 +265,11 @@ namespace Obrotix.CloudInstaller.Components
 
                 //RmDir von Downloads- und Downloadss-Directories verbieten
                 var cloudAppDirName = Path.GetFileName(CloudAppInstanceHelper.CloudAppDirPath);
-                var cloudAppDirIsDownloadDir = (cloudAppDirName != null && !Regex.IsMatch(cloudAppDirName, "^downloads?$", RegexOptions.IgnoreCase));
+                var mayRemoveCloudAppDir = (cloudAppDirName != null && !Regex.IsMatch(cloudAppDirName, "^downloads?$", RegexOptions.IgnoreCase));
 
                 //wait 2 seconds, then delete self
                 var command = @"/C choice /C Y /N /D Y /T 2 & Del """ + CloudAppInstanceHelper.CurrentInstallerFilePathPattern + @"""";
-                if (cloudAppDirIsDownloadDir)
+                if (mayRemoveCloudAppDir)
                 {
                     command += @" & RMDIR """ + CloudAppInstanceHelper.CloudAppDirPath + @"""";
                 }
@@ -338,7 +338,7 @@ namespace Obrotix.CloudInstaller.Components
                 throw new FileAccessDeniedException(CloudAppInstanceHelper.CloudAppDirPath);
             }
 
-            var cloudAppUrl = UrlHelper.Combine(CliParameterProvider.ObrotixServerUrl, "Obrotix.Cloud.exe");
+            var cloudAppUrl = UrlHelper.Combine(CliParameterProvider.ObrotixServerUrl, Definitions.CloudAppFileName);
             await Downloader.DownloadCheckSignatureAsync(cloudAppUrl, CloudAppInstanceHelper.CloudAppFilePath);
 
             Log.Info("Updated Application '" + CloudAppInstanceHelper.CloudAppFilePath + "'");
@@ -634,7 +634,7 @@ namespace Obrotix.CloudInstaller.Components
 
         private void DeleteCefSharpFiles()
         {
-            var devFilePaths = new List<string>
+            var devFileNames = new List<string>
             {
                 "cef.pak",
                 "cef_100_percent.pak",
@@ -644,7 +644,7 @@ namespace Obrotix.CloudInstaller.Components
                 "snapshot_blob.bin"
             };
 
-            foreach (var fileName in devFilePaths)
+            foreach (var fileName in devFileNames)
             {
 
                 var devFileLocalPath = Path.Combine(this.CloudAppInstanceHelper.CefSharpDirectoryPath, fileName);
@@ -655,7 +655,7 @@ namespace Obrotix.CloudInstaller.Components
         private async Task InstallOptionalFeatures()
         {
             //Run REGSVR32
-            if (HasCurrentUserAdmininstratorPrivileges())
+            if (HasCurrentUserAdministratorPrivileges())
             {
                 foreach (var addin in AddinHelper.List)
                 {
@@ -668,7 +668,7 @@ namespace Obrotix.CloudInstaller.Components
                         await Downloader.DownloadIgnoreErrorsAsync(addin.GetFileUrl32Bit(addinUrl), addinPath32Bit);
 
                         // Skip ProCall 64 Download because it was never compiled as x64 binary (its not a Delphi)
-                        if (!string.Equals(addin.Name, "ProCall"))
+                        if (!string.Equals(addin.Name, AddinHelper.ProCallAddinName))
                         {
                             await Downloader.DownloadIgnoreErrorsAsync(addin.GetFileUrl64Bit(addinUrl), addinPath64Bit);
                         }
@@ -696,7 +696,7 @@ namespace Obrotix.CloudInstaller.Components
         {
             //Registers the executable being used to open "obrotix://" protocols.
 
-            if (!HasCurrentUserAdmininstratorPrivileges())
+            if (!HasCurrentUserAdministratorPrivileges())
             {
                 Log.Error("ProtocolHandler not registered due to lack of administration rights.");
                 return;
@@ -728,7 +728,7 @@ namespace Obrotix.CloudInstaller.Components
         {
             //Unregisters the executable being used to open "obrotix://" protocols.
 
-            if (!HasCurrentUserAdmininstratorPrivileges())
+            if (!HasCurrentUserAdministratorPrivileges())
             {
                 Log.Error("Uninstalling ProtocolHandler not performed due to lack of administrator rights.");
                 return Task.FromResult(false);
@@ -754,7 +754,7 @@ namespace Obrotix.CloudInstaller.Components
             return Task.FromResult(false);
         }
 
-        private bool HasCurrentUserAdmininstratorPrivileges()
+        private bool HasCurrentUserAdministratorPrivileges()
         {
             return new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
         }

@@ -48,7 +48,7 @@ namespace Obrotix.CloudInstaller.Components
         public static bool IsObrotixCloudAppRunning()
         {
             var currentSessionId = Process.GetCurrentProcess().SessionId;
-            var instances = Process.GetProcessesByName("Obrotix.Cloud.exe".Replace(".exe", ""));
+            var instances = Process.GetProcessesByName(Definitions.CloudAppFileName.Replace(".exe", ""));
             return instances.Any(p => p.SessionId == currentSessionId);
         }
 
@@ -214,8 +214,7 @@ namespace Obrotix.CloudInstaller.Components
             }
             catch (Exception ex)
             {
-                var installerException = ex as InstallerException;
-                if (installerException != null)
+                if (ex is InstallerException installerException)
                 {
                     ex = installerException.InnerException;
                 }

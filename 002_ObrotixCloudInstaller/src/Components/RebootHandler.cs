@@ -10,7 +10,7 @@ namespace Obrotix.CloudInstaller.Components
 {
     public class RebootHandler : IRebootHandler
     {
-        private static readonly ILog Log = LogProvider.GetLog(typeof(SilentInstaller));
+        private static readonly ILog Log = LogProvider.GetLog(typeof(RebootHandler));
         private readonly ITranslator _translator;
 
         public RebootHandler(ITranslator translator)

@@ -52,11 +52,11 @@ namespace Obrotix.CloudInstaller.Components
         {
             if (CheckIsInstalled())
             {
-                Log.Info($"Visual Studio C++ Runtime library is already installed, skipping...");
+                Log.Info("Visual Studio C++ Runtime library is already installed, skipping...");
                 return false;
             }
 
-            Log.Info($"Installing Visual Studio C++ Runtime library...");
+            Log.Info("Installing Visual Studio C++ Runtime library...");
             return await Install();
         }
 
@@ -70,15 +70,14 @@ namespace Obrotix.CloudInstaller.Components
 
                 Log.InfoFormat(@"Downloaded Microsoft Visual C++ Runtime setup file 'vc_redist.x64.exe'");
 
-                using var p = new Process();
-                p.StartInfo.FileName = path;
-                p.StartInfo.Arguments = GetStartInfoArguments();
+                using var process = new Process();
+                process.StartInfo.FileName = path;
+                process.StartInfo.Arguments = GetStartInfoArguments();
 
-                p.Start();
-                p.WaitForExit();
-                Log.InfoFormat($"Microsoft Visual C++ Runtime setup '{uri}' exited with code {p.ExitCode}");
-                var isRebootRequired = RebootRequiredExitCodes.Contains(p.ExitCode);
-                return isRebootRequired;
+                process.Start();
+                process.WaitForExit();
+                Log.InfoFormat($"Microsoft Visual C++ Runtime setup '{uri}' exited with code {process.ExitCode}");
+                return RebootRequiredExitCodes.Contains(process.ExitCode);
             }
             catch (ArgumentException ex)
             {

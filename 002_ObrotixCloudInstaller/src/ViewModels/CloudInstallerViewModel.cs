@@ -38,11 +38,11 @@ namespace Obrotix.CloudInstaller.ViewModels
         /// Module flags; each becomes true only when its exact module name appears in the server's
         /// comma-separated module set.
         /// </summary>
-        bool _hasModuleBudget;
+        bool _hasModuleBudgetPhases;
         bool _hasModuleBusinessIntelligence;
-        bool _hasModuleCrm;
-        bool _hasModulePurchase;
-        bool _hasModuleResources;
+        bool _hasModuleServicesCrm;
+        bool _hasModulePurchases;
+        bool _hasModuleResourcePlanning;
         string _installName;
         string _instanceName;
         string _productLine;
@@ -83,8 +83,8 @@ namespace Obrotix.CloudInstaller.ViewModels
             SetInstallerState(Installer.InstallerState, Installer.CurrentErrorText);
             // InstallOptionalFeatures is writable only for Install and InstallDownload; for
             // Uninstall and Update it stays read-only.
-            IsInstallOptionalFeaturesWritable  =  (CliParameterProvider.InstallMode == InstallMode.Install ||
-                                                   CliParameterProvider.InstallMode == InstallMode.InstallDownload);
+            IsInstallOptionalFeaturesWritable = CliParameterProvider.InstallMode == InstallMode.Install ||
+                                                CliParameterProvider.InstallMode == InstallMode.InstallDownload;
 
             // Static labels are translated once here; unlike the state-dependent texts, they are
             // never refreshed later.
@@ -186,14 +186,14 @@ namespace Obrotix.CloudInstaller.ViewModels
 
         public bool HasModuleServicesCrm
         {
-            get => _hasModuleCrm;
-            private set => SetAndNotify(ref _hasModuleCrm, value, nameof(HasModuleServicesCrm));
+            get => _hasModuleServicesCrm;
+            private set => SetAndNotify(ref _hasModuleServicesCrm, value, nameof(HasModuleServicesCrm));
         }
 
         public bool HasModuleBudgetPhases
         {
-            get => _hasModuleBudget;
-            private set => SetAndNotify(ref _hasModuleBudget, value, nameof(HasModuleBudgetPhases));
+            get => _hasModuleBudgetPhases;
+            private set => SetAndNotify(ref _hasModuleBudgetPhases, value, nameof(HasModuleBudgetPhases));
         }
 
         public bool HasModuleBusinessIntelligence
@@ -204,14 +204,14 @@ namespace Obrotix.CloudInstaller.ViewModels
 
         public bool HasModulePurchases
         {
-            get => _hasModulePurchase;
-            private set => SetAndNotify(ref _hasModulePurchase, value, nameof(HasModulePurchases));
+            get => _hasModulePurchases;
+            private set => SetAndNotify(ref _hasModulePurchases, value, nameof(HasModulePurchases));
         }
 
         public bool HasModuleResourcePlanning
         {
-            get => _hasModuleResources;
-            private set => SetAndNotify(ref _hasModuleResources, value, nameof(HasModuleResourcePlanning));
+            get => _hasModuleResourcePlanning;
+            private set => SetAndNotify(ref _hasModuleResourcePlanning, value, nameof(HasModuleResourcePlanning));
         }
 
         /// <summary>

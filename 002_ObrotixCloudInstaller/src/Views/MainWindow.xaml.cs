@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Input;
 using JetBrains.Annotations;
@@ -14,10 +13,10 @@ namespace Obrotix.CloudInstaller.Views
             MouseDown += Window_MouseDown;
         }
 
-        private void Window_MouseDown(object sender, EventArgs e)
+        private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Only drag when user clicked (not when finished dragging)
-            if (((MouseButtonEventArgs)e).ChangedButton == MouseButton.Left)
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }
